@@ -41,7 +41,50 @@ namespace DataAnalyzer.MapParser
 
             if (deviceLayout != null)
             {
+                // Dimension: X为列数, Y为行数
+                var dimension = deviceLayout.Element(ns + "Dimension");
+                MapLayout = new MapLayout
+                {
+                    Column = int.TryParse(dimension?.Attribute("X")?.Value, out int columns) ? columns : 0,
+                    Row = int.TryParse(dimension?.Attribute("Y")?.Value, out int rows) ? rows : 0,
+                    MapLotInfo = new MapLotInfo()
+                };
             }
+        }
+
+        public override string Generate()
+        {
+            E142Map = new E142MapData
+            {
+                Layouts =
+                {
+                    new Layout
+                    {
+                        LayoutId = "DeviceLayout",
+                        Dimension = new Coordinates { X = MapLayout?.Column ?? 0, Y = MapLayout?.Row ?? 0 },
+                        ProductId = DeviceName
+                    }
+                },
+                Substrates = { new Substrate { SubstrateType = "Wafer", SubstrateId = WaferId, LotId = LotId } },
+                SubstrateMaps =
+                {
+                    new SubstrateMap
+                    {
+                        SubstrateId = WaferId,
+                        LayoutSpecifier = "DeviceLayout",
+                        Overlay = new Overlay
+                        {
+                            MapName = "BinCodeMap",
+                            BinCodeMap = new BinCodeMap
+                            {
+                                BinDefinitions = BinDefinitions.Values.ToList(),
+                                BinCodes = GenerateBinCodeLines(".").ToList()
+                            }
+                        }
+                    }
+                }
+            };
+            return SerializeXml(E142Map);
         }
 
         private void ParseSubstrateInfo(XDocument doc, XNamespace ns)

@@ -29,6 +29,45 @@ namespace DataAnalyzer.MapParser
             }
         }
 
+        public override string Generate()
+        {
+            var layout = MapLayout ?? new MapLayout { MapLotInfo = new MapLotInfo() };
+            // 与ParseHeaderInfo读取的键和措辞一致
+            var lines = new List<string>
+            {
+                "Format Version:1.1",
+                $"Lot Number:{LotId}",
+                $"Wafer Number:{WaferId}",
+                $"Device Name:{DeviceName}",
+                $"Column Count:{layout.Column}",
+                $"Row Count:{layout.Row}",
+                "Origin Loc:" + layout.OriginLocation switch
+                {
+                    OriginLocation.UpperLeft => "upper left",
+                    OriginLocation.UpperRight => "upper right",
+                    OriginLocation.LowerRight => "lower right",
+                    _ => "bottom left"
+                },
+                "Wafer Flat:" + layout.NotchDirection switch
+                {
+                    NotchDirection.LEFT => "left",
+                    NotchDirection.TOP => "up",
+                    NotchDirection.RIGHT => "right",
+                    _ => "down"
+                },
+                $"Null Bin:{layout.MapLotInfo.NullStr.FirstOrDefault()}"
+            };
+            foreach (var (symbols, quality) in new[] { (layout.MapLotInfo.PassStr, "PASS"), (layout.MapLotInfo.FallStr, "FAIL") })
+            {
+                if (!string.IsNullOrEmpty(symbols.FirstOrDefault()))
+                    lines.Add($"BinInformation:{symbols[0]} {quality}");
+            }
+
+            // AdjustCoordinates是自身的逆运算, 把Die放回文件中的位置
+            lines.AddRange(GenerateBinCodeLines(".", die => AdjustCoordinates(die.X, die.Y, layout.Row, layout.Column)));
+            return string.Join(Environment.NewLine, lines);
+        }
+
         private void ParseHeaderInfo(string[] lines)
         {
             var headerDict = new Dictionary<string, string>();

@@ -1,4 +1,5 @@
 using DataAnalyzer.MapSerialization.E142;
+using DataAnalyzer.MapSerialization.G85_0703;
 using DataAnalyzer.WaferMaps;
 using System;
 using System.Linq;
@@ -57,13 +58,40 @@ namespace DataAnalyzer.MapParser
 
         public override string Generate()
         {
-            return string.Empty;
+            var device = new Device
+            {
+                ProductId = DeviceName,
+                LotId = LotId,
+                Rows = MapLayout?.Row ?? 0,
+                Columns = MapLayout?.Column ?? 0,
+                DeviceSizeX = MapLayout?.DieWidth.ToString(),
+                DeviceSizeY = MapLayout?.DieHeight.ToString(),
+                StepSizeX = MapLayout?.HorizontalSpacing.ToString(),
+                StepSizeY = MapLayout?.VerticalSpacing.ToString()
+            };
+            device.Bins.AddRange(BinDefinitions.Values.Select(bin => new Bin
+            {
+                BinCode = bin.BinCode,
+                BinQuality = bin.BinQuality,
+                BinCount = bin.BinCount,
+                BinDescription = bin.BinDescription
+            }));
+            // 无Die处填NullBin字符, 解析时会跳过
+            device.Data.Rows.AddRange(GenerateBinCodeLines(device.NullBin).Select(row => new Row { Value = row }));
+
+            G85Map = new G85MapData
+            {
+                SubstrateId = WaferId,
+                WaferId = MapLayout?.MapLotInfo?.WaferId,
+                Device = device
+            };
+            return SerializeXml(G85Map);
         }
      
         private void ParseDeviceInfo(XElement device)
         {
-            // 解析基本信息
-            WaferId = device.Attribute("SubstrateId")?.Value;
+            // 解析基本信息 (SubstrateId和WaferId在Map节点上)
+            WaferId = device.Parent?.Attribute("SubstrateId")?.Value;
             LotId = device.Attribute("LotId")?.Value;
             // These attributes are copied as given; missing ones leave the values null.
             DeviceName = device.Attribute("ProductId")?.Value;
@@ -112,10 +140,15 @@ namespace DataAnalyzer.MapParser
             if (verticalSpacing == 0 && deviceHeight > 0)
                 verticalSpacing = deviceHeight;
 
+            MapLayout.DieWidth = deviceWidth;
+            MapLayout.DieHeight = deviceHeight;
+            MapLayout.HorizontalSpacing = horizontalSpacing;
+            MapLayout.VerticalSpacing = verticalSpacing;
+
             // 设置晶圆信息
             MapLayout.MapLotInfo = new MapLotInfo
             {
-                WaferId = device.Attribute("WaferId")?.Value,
+                WaferId = device.Parent?.Attribute("WaferId")?.Value,
                 LotId = device.Attribute("LotId")?.Value
             };
         }

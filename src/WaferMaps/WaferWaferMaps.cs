@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace DataAnalyzer.WaferMaps;
 
@@ -81,6 +86,36 @@ public abstract class WaferMapBase
                 BinSummary[srcCode]++;
             }
         }
+    }
+
+    /// <summary>
+    /// ParseBinCodeMap的逆过程: 每个Die一个字符, 无Die处填filler; 行列数取MapLayout的Row和Column,
+    /// 未设置(或Die超出)时按Die的位置计算. position给出Die在网格中的位置, 默认为X和Y.
+    /// </summary>
+    protected string[] GenerateBinCodeLines(string filler, Func<IDieData, (int x, int y)> position = null)
+    {
+        position ??= die => (die.X, die.Y);
+        var cells = DieDatas.Select(die => (pos: position(die), die.BinCode)).ToList();
+        int rows = cells.Select(c => c.pos.y + 1).Append(MapLayout?.Row ?? 0).Max();
+        int columns = cells.Select(c => c.pos.x + 1).Append(MapLayout?.Column ?? 0).Max();
+
+        var grid = Enumerable.Range(0, rows).Select(_ => Enumerable.Repeat(filler, columns).ToArray()).ToArray();
+        foreach (var (pos, binCode) in cells)
+            grid[pos.y][pos.x] = binCode;
+        return grid.Select(row => string.Concat(row)).ToArray();
+    }
+
+    /// <summary>
+    /// 用XmlSerializer把映射对象写成UTF-8的XML文本
+    /// </summary>
+    protected static string SerializeXml<T>(T data)
+    {
+        using var stream = new MemoryStream();
+        using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+        {
+            new XmlSerializer(typeof(T)).Serialize(writer, data);
+        }
+        return Encoding.UTF8.GetString(stream.ToArray());
     }
 
     /// <summary>

@@ -26,6 +26,51 @@ namespace DataAnalyzer.MapSerialization.E142
         public string GenerationTime { get; set; } = "2025-10-24T16:56:00";
     }
 
+    public class Layout
+    {
+        [XmlAttribute("LayoutId")]
+        public string LayoutId { get; set; }
+        /// <summary>
+        /// X为列数, Y为行数
+        /// </summary>
+        public Coordinates Dimension { get; set; }
+        public string ProductId { get; set; }
+    }
+
+    public class Coordinates
+    {
+        [XmlAttribute("X")]
+        public int X { get; set; }
+
+        [XmlAttribute("Y")]
+        public int Y { get; set; }
+    }
+
+    public class BinCodeMap
+    {
+        [XmlArray("BinDefinitions")]
+        [XmlArrayItem("BinDefinition")]
+        public List<BinDefinition> BinDefinitions { get; set; } = new List<BinDefinition>();
+
+        [XmlElement("BinCode")]
+        public List<string> BinCodes { get; set; } = new List<string>();
+    }
+
+    public class BinDefinition
+    {
+        [XmlAttribute("BinCode")]
+        public string BinCode { get; set; }
+
+        [XmlAttribute("BinCount")]
+        public int BinCount { get; set; }
+
+        [XmlAttribute("BinQuality")]
+        public string BinQuality { get; set; }
+
+        [XmlAttribute("BinDescription")]
+        public string BinDescription { get; set; }
+    }
+
     public class Overlay
     {
         [XmlAttribute("MapName")]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using DataAnalyzer.MapSerialization.E142;
 
 namespace DataAnalyzer.MapSerialization.G85_0703;
 
@@ -135,4 +136,10 @@ public class Data
 
     [XmlElement("Row")]
     public List<Row> Rows { get; set; } = new List<Row>();
+}
+
+public class Row
+{
+    [XmlText]
+    public string Value { get; set; }
 }
