@@ -92,15 +92,15 @@ namespace DataAnalyzer.MapParser
                     if (line.StartsWith("BinInformation"))
                     {
                         parts = line.Split(new[] { ':' }, 2);
-                        // Only the first character of the value is taken as the bin symbol, so a
-                        // line reading "1 PASS" maps symbol "1" to pass.
+                        // Only the first non-blank character of the value is taken as the bin
+                        // symbol, so "1 PASS" and " 1 PASS" both map symbol "1" to pass.
                         if (parts[1].EndsWith("PASS"))
                         {
-                            passStr = parts[1][0].ToString();
+                            passStr = parts[1].TrimStart()[0].ToString();
                         }
                         if (parts[1].EndsWith("FAIL"))
                         {
-                            failStr = parts[1][0].ToString();
+                            failStr = parts[1].TrimStart()[0].ToString();
                         }
                     }
 

@@ -74,12 +74,12 @@ public class ParserTests
     [InlineData("Origin Loc:upper right\n", OriginLocation.UpperRight, 2, 0)]
     public void Format11_OriginDefaultsToBottomLeftAndMirrorsColumns(string originLine, OriginLocation origin, int x, int y)
     {
-        var content = "Format Version:1.1\nColumn Count:4\nRow Count:2\n" + originLine + "BinInformation:1 PASS\n.1..\n....\n";
+        var content = "Format Version:1.1\nColumn Count:4\nRow Count:2\n" + originLine + "BinInformation: 1 PASS\n.1..\n....\n";
         var service = new WaferMapService();
         Assert.True(service.ParseWaferMapContent(content).IsSuccess);
         Assert.Equal(origin, service.WaferMap.MapLayout.OriginLocation);
         var die = Assert.Single(service.CurrentResult.Data);
-        Assert.Equal((x, y), (die.X, die.Y));
+        Assert.Equal((x, y, BinState.PASS), (die.X, die.Y, die.BinState));
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public class Device
     [XmlAttribute("LotId")]
     public string LotId { get; set; }
     
-    [XmlAttribute("wafersize")]
+    [XmlAttribute("WaferSize")]
     public string WaferSize { get; set; }
     
     [XmlAttribute("DeviceSizeX")]
