@@ -167,7 +167,7 @@ namespace DataAnalyzer.MapParser
             var failBins = new System.Collections.Generic.List<string>();
             var noDieBins = new System.Collections.Generic.List<string>();
             var nullBins = new System.Collections.Generic.List<string>();
-            var qualityBins = new System.Collections.Generic.List<string>();
+            var refBins = new System.Collections.Generic.List<string>();
 
             // 解析所有Bin元素
             foreach (var bin in binElements)
@@ -185,7 +185,7 @@ namespace DataAnalyzer.MapParser
                     // A failing bin with code Z is filed as a reference bin instead of a fail bin.
                     if (binCode=="Z")
                     {
-                        qualityBins.Add(binCode);
+                        refBins.Add(binCode);
                     }
                     else
                     {
@@ -224,7 +224,7 @@ namespace DataAnalyzer.MapParser
             MapLayout.MapLotInfo.FallStr = failBins.ToArray();
             MapLayout.MapLotInfo.PassStr = passBins.ToArray();
             MapLayout.MapLotInfo.NullStr = nullBins.ToArray();
-            MapLayout.MapLotInfo.RefStr = qualityBins.ToArray();
+            MapLayout.MapLotInfo.RefStr = refBins.ToArray();
             MapLayout.MapLotInfo.NoDie = noDieBins.ToArray();
         }
 
@@ -285,10 +285,10 @@ namespace DataAnalyzer.MapParser
                 // 处理这一行的每个字符
                 for (int columnIndex = 1; columnIndex <= rowData.Length; columnIndex++)
                 {
-                    string biCode = rowData[columnIndex - 1].ToString();
+                    string binCode = rowData[columnIndex - 1].ToString();
 
                     // 跳过NullBin位置
-                    if (biCode == nullBinCode)
+                    if (binCode == nullBinCode)
                         continue;
 
                     int x = 0;
@@ -316,23 +316,23 @@ namespace DataAnalyzer.MapParser
                             break;
                     }
 
-                    DieData Item = new DieData(x, y, biCode)
+                    DieData item = new DieData(x, y, binCode)
                     {
                         Column = columnIndex,
                         Row = actualRowIndex,
-                        IsEmpty = biCode == noDieBinCode || biCode == nullBinCode,
-                        BinState = ParseBinState(biCode),
-                        IsMark = biCode == markBin,
-                        BinCode = biCode
+                        IsEmpty = binCode == noDieBinCode || binCode == nullBinCode,
+                        BinState = ParseBinState(binCode),
+                        IsMark = binCode == markBin,
+                        BinCode = binCode
                     };
 
-                    DieDatas.Add(Item);
+                    DieDatas.Add(item);
 
                     // 更新BinSummary统计
-                    if (!BinSummary.ContainsKey(biCode))
-                        BinSummary[biCode] = 0;
+                    if (!BinSummary.ContainsKey(binCode))
+                        BinSummary[binCode] = 0;
 
-                    BinSummary[biCode]++;
+                    BinSummary[binCode]++;
                 }
 
                 actualRowIndex++;  // 移动到下一行
