@@ -102,18 +102,18 @@ namespace DataAnalyzer.MapParser
         private void ParseDieItems(XDocument doc, XNamespace ns)
         {
             // 获取单值数据
-            var componentDatas = doc.Descendants(ns + "BinCode")
+            var binCodeLines = doc.Descendants(ns + "BinCode")
                 .Select(x => x.Value.Trim())
                 .Where(x => !string.IsNullOrEmpty(x))
                 .ToArray();
 
             // An empty or all-blank BinCode list is treated as an unreadable map and stops
             // parsing.
-            if (componentDatas.Length == 0)
+            if (binCodeLines.Length == 0)
                 throw new FormatException("未找到有效的BinCode数据");
 
             // 使用基类的标准化方法
-            ParseBinCodeMap(componentDatas);
+            ParseBinCodeMap(binCodeLines);
         }
 
         private void ParseBinDefinitions(XDocument doc, XNamespace ns)
