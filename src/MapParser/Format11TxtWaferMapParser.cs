@@ -73,7 +73,6 @@ namespace DataAnalyzer.MapParser
             var headerDict = new Dictionary<string, string>();
             string passStr = string.Empty;
             string failStr = string.Empty;
-            string refStr = string.Empty;
 
             
             foreach (var line in lines)
@@ -150,7 +149,6 @@ namespace DataAnalyzer.MapParser
                 // past it, and after mirroring these become negative.
                 int totalCols = dieLines[0].Length;
 
-                // 直接遍历，而不是调用TraverseDies
                 for (int y = 0; y < totalRows; y++)
                 {
                     string line = dieLines[y];
